@@ -79,7 +79,7 @@ namespace JalnoVel
             this.yan.Adimlar = AdimAdlari;
             this.yan.Logo = this.logo;
             // With an empty version only the address line is shown.
-            this.yan.AltBilgi = (string.IsNullOrEmpty(UygulamaSurumu) ? string.Empty : "Sürüm " + UygulamaSurumu + "\r\n") + UygulamaUrl;
+            this.yan.AltBilgi = (string.IsNullOrEmpty(KurulumBilgisi.UygulamaSurumu) ? string.Empty : "Sürüm " + KurulumBilgisi.UygulamaSurumu + "\r\n") + UygulamaUrl;
 
             // Sayfa konteyneri
             this.icerik = new Panel();
@@ -150,10 +150,10 @@ namespace JalnoVel
                 // The installed build is treated as newer when SurumKarsilastir returns a positive
                 // value. In that case the orange warning card replaces the update note. An empty
                 // version on either side skips the check.
-                bool sonSurumKetle = !string.IsNullOrEmpty(this.kuruluSurum) && !string.IsNullOrEmpty(UygulamaSurumu) && KurulumMotoru.SurumKarsilastir(this.kuruluSurum, UygulamaSurumu) > 0;
+                bool sonSurumKetle = !string.IsNullOrEmpty(this.kuruluSurum) && !string.IsNullOrEmpty(KurulumBilgisi.UygulamaSurumu) && KurulumMotoru.SurumKarsilastir(this.kuruluSurum, KurulumBilgisi.UygulamaSurumu) > 0;
                 if (sonSurumKetle)
                 {
-                    onRaporMetni = "Kurulu sürüm (" + this.kuruluSurum + ") bu kurulum programındakinden (" + UygulamaSurumu + ") daha yeni. Devam ederseniz eski sürüme dönülür; lisans ve ayarlar korunur.";
+                    onRaporMetni = "Kurulu sürüm (" + this.kuruluSurum + ") bu kurulum programındakinden (" + KurulumBilgisi.UygulamaSurumu + ") daha yeni. Devam ederseniz eski sürüme dönülür; lisans ve ayarlar korunur.";
                 }
                 NotKarti(hosgeldin, hy, onRaporMetni, sonSurumKetle);
             }
@@ -411,7 +411,7 @@ namespace JalnoVel
                     // through with length 0, leaving Kur to decide what that means.
                     using (Stream kaynak = Program.UygulamaAkisiAc())
                     {
-                        return KurulumMotoru.Kur(this.secenekler, kaynak, kaynak == null ? 0L : kaynak.Length, BeklenenSha256, UygulamaSurumu, bildirim);
+                        return KurulumMotoru.Kur(this.secenekler, kaynak, kaynak == null ? 0L : kaynak.Length, KurulumBilgisi.UygulamaSha256, KurulumBilgisi.UygulamaSurumu, bildirim);
                     }
                 });
             }
