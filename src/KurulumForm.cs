@@ -538,6 +538,9 @@ namespace JalnoVel
             this.DugmeleriGuncelle();
             if (yeniAdim == AdimSozlesme)
             {
+                // Mono's RichTextBox ignores SelectionFont set before its handle exists, so the
+                // headings are bolded again now that the page is shown.
+                this.SozlesmeyiDoldur(this.sozlesme.Text);
                 // The caret is moved to the start so the agreement always opens at the top.
                 this.sozlesme.Select(0, 0);
                 this.sozlesme.ScrollToCaret();
@@ -613,7 +616,7 @@ namespace JalnoVel
         private int Olc(int deger)
         {
             // DPI ölçekli değer (96 DPI = %100; 120 DPI = 1.25)
-            return (int)Math.Round(deger * this.DeviceDpi / 96f);
+            return (int)Math.Round(deger * Tema.Olcek(this));
         }
 
         // Sözleşme metninde "1. MADDE ..." ve tamamen büyük harfli başlıklar kalın gösterilir.
@@ -626,7 +629,8 @@ namespace JalnoVel
             // upper-case letters and spaces. Any lower-case letter or other punctuation keeps a
             // line plain.
             Regex baslikDesen = new Regex(@"^(\d{1,2}\.\s+[A-ZÇĞİÖŞÜ ,]+|[A-ZÇĞİÖŞÜ ]{12,})$");
-            using (Font kalin = new Font(this.sozlesme.Font, FontStyle.Bold))
+            // Not disposed: Mono's RichTextBox keeps this Font object and measures with it later.
+            Font kalin = new Font(this.sozlesme.Font, FontStyle.Bold);
             {
                 int konum = 0;
                 foreach (string satir in this.sozlesme.Text.Split('\n'))

@@ -46,7 +46,8 @@ namespace JalnoVel
         /// </summary>
         public static float Olcek(Control c)
         {
-            return c.DeviceDpi / 96f;
+            using (Graphics g = Graphics.FromHwnd(IntPtr.Zero))
+                return g.DpiX / 96f;
         }
     }
 
