@@ -47,6 +47,12 @@ namespace JalnoVel.Tests
             }
         }
 
+        private int TestKurulumu(params string[] ek)
+        {
+            return Calistir(new[] { "/Sessiz", "/SozlesmeyiKabulEt", "/Gunluk=" + this.Gunluk, "/HedefKlasor=" + this.Hedef,
+                "/KisayolKlasoru=" + this.Kisayollar, "/KayitDefteriniAtla" }.Concat(ek).ToArray());
+        }
+
         private static byte[] GomuluProgram()
         {
             using (Stream akis = Program.UygulamaAkisiAc())
@@ -71,6 +77,86 @@ namespace JalnoVel.Tests
             Assert.Contains("Kuruldu: " + this.Exe, satirlar);
             // Windows Script Host is not there under Mono: the shortcut step ends as a warning.
             Assert.StartsWith("Uyarı: Kısayol oluşturulamadı", satirlar.Last());
+        }
+
+        [Fact]
+        public void SozlesmeKabulEdilmeden_Kod3VeHicbirSeyKurulmaz()
+        {
+            Assert.Equal(3, Calistir("/Sessiz", "/Gunluk=" + this.Gunluk, "/HedefKlasor=" + this.Hedef));
+            Assert.False(Directory.Exists(this.Hedef));
+            Assert.Contains("/SozlesmeyiKabulEt", File.ReadAllText(this.Gunluk));
+        }
+
+        [Fact]
+        public void ProgramHedefteAcikken_Kod2VeDosyayaDokunulmaz()
+        {
+            // A managed program shows up as mono-sgen, so a native binary stands in for the running program.
+            Directory.CreateDirectory(this.Hedef);
+            File.Copy("/bin/sleep", this.Exe);
+            Process.Start("chmod", "+x \"" + this.Exe + "\"").WaitForExit();
+            using (Process acik = Process.Start(this.Exe, "60"))
+            {
+                try
+                {
+                    Assert.Equal(2, TestKurulumu());
+                    Assert.Equal(File.ReadAllBytes("/bin/sleep"), File.ReadAllBytes(this.Exe));
+                }
+                finally
+                {
+                    acik.Kill();
+                    acik.WaitForExit();
+                }
+            }
+        }
+
+        [Fact]
+        public void GecersizParametre_SessizOncedenGeldiyseDiyalogsuzKod4()
+        {
+            Assert.Equal(4, Calistir("/Sessiz", "/Bilinmeyen=1", "/HedefKlasor=" + this.Hedef));
+            Assert.Equal(4, Calistir("-sessiz", "SozlesmeyiKabulEt"));
+            Assert.False(Directory.Exists(this.Hedef));
+        }
+
+        [Fact]
+        public void ParametreBicimleri_BuyukKucukHarfSonDegerVeIlkAyirici()
+        {
+            string ikinci = Path.Combine(this.kok, "ikinci:klasor=x");
+            int kod = Calistir("-SESSIZ", "/sozlesmeyikabulet", "/Gunluk:" + this.Gunluk, "/HedefKlasor=" + this.Hedef,
+                "/hedefklasor:" + ikinci, "/KisayolKlasoru=" + this.Kisayollar, "-KAYITDEFTERINIATLA");
+
+            Assert.Equal(0, kod);
+            Assert.True(File.Exists(Path.Combine(ikinci, KurulumMotoru.ExeAdi)));
+            Assert.False(Directory.Exists(this.Hedef));
+            Assert.DoesNotContain("[94%] Programlar ve Özellikler kaydı yazılıyor...", File.ReadAllLines(this.Gunluk));
+        }
+
+        [Fact]
+        public void IkinciKurulum_OncekiSurumuSaklarAyniSurumuTanir()
+        {
+            Directory.CreateDirectory(this.Hedef);
+            File.WriteAllText(this.Exe, "eski surum");
+
+            Assert.Equal(0, TestKurulumu());
+            Assert.Equal("eski surum", File.ReadAllText(Path.Combine(this.Hedef, "ImageOrganizer.exe.onceki")));
+            Assert.Contains("(önceki sürüm: " + Path.Combine(this.Hedef, "ImageOrganizer.exe.onceki") + ")", File.ReadAllText(this.Gunluk));
+
+            File.Delete(this.Gunluk);
+            Assert.Equal(0, TestKurulumu());
+            Assert.Contains("Kuruldu: " + this.Exe + " (aynı sürüm zaten kuruluydu)", File.ReadAllLines(this.Gunluk));
+            Assert.Equal(GomuluProgram(), File.ReadAllBytes(this.Exe));
+        }
+
+        [Fact]
+        public void NormalKurulum_IsaretDosyasiniYazarAmaUzerineYazmaz()
+        {
+            string isaret = Path.Combine(this.Ev, ".local", "share", "MitalixERP", "masaustu-kisayolu.txt");
+            Assert.Equal(0, Calistir("/Sessiz", "/SozlesmeyiKabulEt"));
+            Assert.True(File.Exists(Path.Combine(this.Ev, ".local", "share", "Programs", "MitalixERP", KurulumMotoru.ExeAdi)));
+            Assert.StartsWith("Kurulum programı: ", File.ReadAllText(isaret).TrimStart('\uFEFF'));
+
+            File.WriteAllText(isaret, "ilk kurulum");
+            Assert.Equal(0, Calistir("/Sessiz", "/SozlesmeyiKabulEt"));
+            Assert.Equal("ilk kurulum", File.ReadAllText(isaret));
         }
     }
 }
