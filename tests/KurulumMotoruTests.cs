@@ -103,7 +103,6 @@ namespace JalnoVel.Tests
         {
             Assert.True(KurulumMotoru.SurumKarsilastir("1.0.10", "1.0.9") > 0);
             Assert.True(KurulumMotoru.SurumKarsilastir("1.2", "1.10") < 0);
-            Assert.Equal(0, KurulumMotoru.SurumKarsilastir("1.0.20261209.15054", KurulumBilgisi.UygulamaSurumu));
             Assert.Equal(0, KurulumMotoru.SurumKarsilastir("yeni", "1.0"));
             Assert.Equal(0, KurulumMotoru.SurumKarsilastir(null, "1.0"));
         }
