@@ -47,10 +47,10 @@ namespace JalnoVel.Tests
             }
         }
 
-        private int TestKurulumu(params string[] ek)
+        private int TestKurulumu()
         {
-            return Calistir(new[] { "/Sessiz", "/SozlesmeyiKabulEt", "/Gunluk=" + this.Gunluk, "/HedefKlasor=" + this.Hedef,
-                "/KisayolKlasoru=" + this.Kisayollar, "/KayitDefteriniAtla" }.Concat(ek).ToArray());
+            return Calistir("/Sessiz", "/SozlesmeyiKabulEt", "/Gunluk=" + this.Gunluk, "/HedefKlasor=" + this.Hedef,
+                "/KisayolKlasoru=" + this.Kisayollar, "/KayitDefteriniAtla");
         }
 
         private static byte[] GomuluProgram()
