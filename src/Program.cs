@@ -37,11 +37,23 @@ namespace JalnoVel
             secenekler.KisayolKlasoru = Deger(parametreler, "kisayolklasoru");
             secenekler.KayitAnahtari = Deger(parametreler, "kayitanahtari");
             secenekler.KayitDefteriniAtla = parametreler.ContainsKey("kayitdefteriniatla");
-            // Boş hedef varsa varsayılan uygulanır; verilmişse tam yola çevrilir.
+            // Boş hedef varsa varsayılan uygulanır; verilmişse tam yola çevrilir. Yol olamayan bir
+            // hedef, hatalı parametre gibi 4 döndürür.
             if (string.IsNullOrWhiteSpace(secenekler.HedefKlasor))
                 secenekler.HedefKlasor = KurulumSecenekleri.VarsayilanHedefKlasor;
             else
-                secenekler.HedefKlasor = Path.GetFullPath(secenekler.HedefKlasor);
+            {
+                try
+                {
+                    secenekler.HedefKlasor = Path.GetFullPath(secenekler.HedefKlasor);
+                }
+                catch (Exception)
+                {
+                    if (!parametreler.ContainsKey("sessiz"))
+                        MessageBox.Show("Geçersiz hedef klasör: " + secenekler.HedefKlasor, "Tech Alışveriş ERP kurulumu", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    return 4;
+                }
+            }
 
             if (parametreler.ContainsKey("sessiz"))
                 return SessizKur(secenekler, parametreler.ContainsKey("sozlesmeyikabulet"), Deger(parametreler, "gunluk"));
