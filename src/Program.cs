@@ -37,8 +37,7 @@ namespace JalnoVel
             secenekler.KisayolKlasoru = Deger(parametreler, "kisayolklasoru");
             secenekler.KayitAnahtari = Deger(parametreler, "kayitanahtari");
             secenekler.KayitDefteriniAtla = parametreler.ContainsKey("kayitdefteriniatla");
-            // Boş hedef varsa varsayılan uygulanır; verilmişse tam yola çevrilir. Yol olamayan bir
-            // hedef, hatalı parametre gibi 4 döndürür.
+            // Boş hedef varsa varsayılan uygulanır; verilmişse tam yola çevrilir.
             if (string.IsNullOrWhiteSpace(secenekler.HedefKlasor))
                 secenekler.HedefKlasor = KurulumSecenekleri.VarsayilanHedefKlasor;
             else
