@@ -23,8 +23,8 @@ namespace JalnoVel
         /// <summary>
         /// HedefKlasor must be set first; Path.Combine throws on null.
         /// </summary>
-        public string ExeYolu { get { return Path.Combine(this.HedefKlasor, "ImageOrganizer.exe"); } }
-        public string OncekiExeYolu { get { return Path.Combine(this.HedefKlasor, "ImageOrganizer.exe.onceki"); } }
+        public string ExeYolu { get { return Path.Combine(this.HedefKlasor, KurulumMotoru.ExeAdi); } }
+        public string OncekiExeYolu { get { return Path.Combine(this.HedefKlasor, KurulumMotoru.ExeAdi + ".onceki"); } }
 
         /// <summary>
         /// A blank or whitespace-only KisayolKlasoru counts as a normal install.
