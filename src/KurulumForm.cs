@@ -731,7 +731,7 @@ namespace JalnoVel
         {
             try
             {
-                using (Stream akis = Assembly.GetExecutingAssembly().GetManifestResourceStream("Kurulum.AppLogo.png"))
+                using (Stream akis = Assembly.GetExecutingAssembly().GetManifestResourceStream(Program.LogoKaynagi))
                 {
                     if (akis == null)
                     {
