@@ -123,7 +123,7 @@ namespace JalnoVel
             this.altSerit.Resize += delegate { this.DugmeleriYerlestir(this.altSerit); };
 
             // Sayfalar
-            this.sayfalar = new Panel[5];
+            this.sayfalar = new Panel[AdimAdlari.Length];
             for (int s = 0; s < this.sayfalar.Length; s++)
             {
                 Panel sayfa = new Panel();
