@@ -146,16 +146,16 @@ namespace JalnoVel
             hy = BilgiKarti(hosgeldin, hy, "Gereken alan", (uygulamaBoyutu > 0 ? (uygulamaBoyutu / 1048576.0).ToString("N1", System.Globalization.CultureInfo.GetCultureInfo("tr-TR")) + " MB" : "—") + "  ·  Yönetici izni gerekmez");
             if (File.Exists(secenekler.ExeYolu))
             {
-                string onRaporMetni = "Bu bilgisayarda Tech Alışveriş ERP zaten kurulu" + (string.IsNullOrEmpty(this.kuruluSurum) ? string.Empty : " (sürüm " + this.kuruluSurum + ")") + ". Program dosyası güncellenir; lisans, SQL bağlantısı ve firma profili korunur. Önceki sürüm ImageOrganizer.exe.onceki olarak saklanır.";
+                string notMetni = "Bu bilgisayarda Tech Alışveriş ERP zaten kurulu" + (string.IsNullOrEmpty(this.kuruluSurum) ? string.Empty : " (sürüm " + this.kuruluSurum + ")") + ". Program dosyası güncellenir; lisans, SQL bağlantısı ve firma profili korunur. Önceki sürüm ImageOrganizer.exe.onceki olarak saklanır.";
                 // The installed build is treated as newer when SurumKarsilastir returns a positive
                 // value. In that case the orange warning card replaces the update note. An empty
                 // version on either side skips the check.
-                bool sonSurumKetle = !string.IsNullOrEmpty(this.kuruluSurum) && !string.IsNullOrEmpty(KurulumBilgisi.UygulamaSurumu) && KurulumMotoru.SurumKarsilastir(this.kuruluSurum, KurulumBilgisi.UygulamaSurumu) > 0;
-                if (sonSurumKetle)
+                bool kuruluDahaYeni = !string.IsNullOrEmpty(this.kuruluSurum) && !string.IsNullOrEmpty(KurulumBilgisi.UygulamaSurumu) && KurulumMotoru.SurumKarsilastir(this.kuruluSurum, KurulumBilgisi.UygulamaSurumu) > 0;
+                if (kuruluDahaYeni)
                 {
-                    onRaporMetni = "Kurulu sürüm (" + this.kuruluSurum + ") bu kurulum programındakinden (" + KurulumBilgisi.UygulamaSurumu + ") daha yeni. Devam ederseniz eski sürüme dönülür; lisans ve ayarlar korunur.";
+                    notMetni = "Kurulu sürüm (" + this.kuruluSurum + ") bu kurulum programındakinden (" + KurulumBilgisi.UygulamaSurumu + ") daha yeni. Devam ederseniz eski sürüme dönülür; lisans ve ayarlar korunur.";
                 }
-                NotKarti(hosgeldin, hy, onRaporMetni, sonSurumKetle);
+                NotKarti(hosgeldin, hy, notMetni, kuruluDahaYeni);
             }
             else
             {
