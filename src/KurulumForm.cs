@@ -19,9 +19,7 @@ namespace JalnoVel
         private const int AdimBitti = 4;
         private static readonly string[] AdimAdlari = { "Hoş geldiniz", "Kullanım sözleşmesi", "Seçenekler", "Kurulum", "Bitti" };
 
-        private const string UygulamaSurumu = "1.0.20261209.15054";
         private const string UygulamaUrl = "www.torverex.com";
-        private const string BeklenenSha256 = "A2172977EF4066E2A7739A76C0F01FF1B5F368ED962CA203BE521F4A96156D3C";
 
         private readonly KurulumSecenekleri secenekler;
         private readonly YanPanel yan;
