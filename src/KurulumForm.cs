@@ -629,19 +629,17 @@ namespace JalnoVel
             Regex baslikDesen = new Regex(@"^(\d{1,2}\.\s+[A-ZÇĞİÖŞÜ ,]+|[A-ZÇĞİÖŞÜ ]{12,})$");
             // Not disposed: Mono's RichTextBox keeps this Font object and measures with it later.
             Font kalin = new Font(this.sozlesme.Font, FontStyle.Bold);
+            int konum = 0;
+            foreach (string satir in this.sozlesme.Text.Split('\n'))
             {
-                int konum = 0;
-                foreach (string satir in this.sozlesme.Text.Split('\n'))
+                // Matching uses the trimmed line, but the selection covers the untrimmed line,
+                // so surrounding spaces are bolded too.
+                if (satir.Length > 0 && baslikDesen.IsMatch(satir.Trim()))
                 {
-                    // Matching uses the trimmed line, but the selection covers the untrimmed line,
-                    // so surrounding spaces are bolded too.
-                    if (satir.Length > 0 && baslikDesen.IsMatch(satir.Trim()))
-                    {
-                        this.sozlesme.Select(konum, satir.Length);
-                        this.sozlesme.SelectionFont = kalin;
-                    }
-                    konum += satir.Length + 1;
+                    this.sozlesme.Select(konum, satir.Length);
+                    this.sozlesme.SelectionFont = kalin;
                 }
+                konum += satir.Length + 1;
             }
             this.sozlesme.Select(0, 0);
         }
