@@ -638,7 +638,7 @@ namespace JalnoVel
                         string hedef;
                         try
                         {
-                            hedef = (string) kabuk.CreateShortcut(eski).TargetPath;
+                            hedef = kabuk.CreateShortcut(eski).TargetPath;
                         }
                         catch (Exception)
                         {
