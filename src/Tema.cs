@@ -251,30 +251,30 @@ namespace JalnoVel
                 g.DrawImage(Logo, kutu);
             }
             // Font sizes are in points and scale with DPI already; only positions use olcek.
-            using (Font b = new Font("Segoe UI", 13f, FontStyle.Bold))
-            using (Font kalin = new Font("Segoe UI Light", 13f))
+            using (Font kalin = new Font("Segoe UI", 13f, FontStyle.Bold))
+            using (Font ince = new Font("Segoe UI Light", 13f))
             using (Font yari = new Font("Segoe UI Semibold", 13f))
             using (SolidBrush soluk = new SolidBrush(Color.FromArgb(195, 202, 214)))
             using (Font kucuk = new Font("Segoe UI", 9.5f))
             using (SolidBrush beyaz = new SolidBrush(Color.White))
             using (SolidBrush gri = new SolidBrush(Tema.YanSoluk))
             {
-                float musteri = x, satir = y + 62f * olcek;
+                float metinX = x, satir = y + 62f * olcek;
                 // The brand is drawn as three runs, each advanced by its measured width. Measuring
                 // with the same typographic format as the draw keeps the gaps at exactly 5 scaled
                 // pixels.
                 StringFormat sf = StringFormat.GenericTypographic;
-                g.DrawString("Tech", b, beyaz, musteri, satir, sf);
-                musteri += g.MeasureString("Tech", b, PointF.Empty, sf).Width + 5f * olcek;
-                g.DrawString("Alışveriş", kalin, soluk, musteri, satir, sf);
-                musteri += g.MeasureString("Alışveriş", kalin, PointF.Empty, sf).Width + 5f * olcek;
-                g.DrawString("ERP", yari, beyaz, musteri, satir, sf);
+                g.DrawString("Tech", kalin, beyaz, metinX, satir, sf);
+                metinX += g.MeasureString("Tech", kalin, PointF.Empty, sf).Width + 5f * olcek;
+                g.DrawString("Alışveriş", ince, soluk, metinX, satir, sf);
+                metinX += g.MeasureString("Alışveriş", ince, PointF.Empty, sf).Width + 5f * olcek;
+                g.DrawString("ERP", yari, beyaz, metinX, satir, sf);
                 g.DrawString("Kurulum sihirbazı", kucuk, gri, x, y + 90f * olcek);
             }
 
             if (Adimlar != null)
             {
-                float bayrakY = 178f * olcek;
+                float ilkAdimY = 178f * olcek;
                 float aralik = 46f * olcek;
                 float daire = 26f * olcek;
                 using (Font adimFont = new Font("Segoe UI", 10f))
@@ -283,7 +283,7 @@ namespace JalnoVel
                 {
                     for (int i = 0; i < Adimlar.Length; i++)
                     {
-                        float sy = bayrakY + i * aralik;
+                        float sy = ilkAdimY + i * aralik;
                         RectangleF kutu = new RectangleF(x, sy, daire, daire);
                         // Connectors are drawn only between steps. A connector turns green once
                         // the step above it is done.
