@@ -363,9 +363,9 @@ namespace JalnoVel
             RectangleF r = new RectangleF(1, 1, b, b);
             using (SolidBrush f = new SolidBrush(Color.FromArgb(209, 250, 229)))
                 g.FillEllipse(f, r);
-            RectangleF ust = RectangleF.Inflate(r, -b * 0.13f, -b * 0.13f);
+            RectangleF ic = RectangleF.Inflate(r, -b * 0.13f, -b * 0.13f);
             using (SolidBrush f = new SolidBrush(Tema.Tamam))
-                g.FillEllipse(f, ust);
+                g.FillEllipse(f, ic);
             using (Pen pen = new Pen(Color.White, b * 0.08f))
             {
                 pen.StartCap = LineCap.Round; pen.EndCap = LineCap.Round; pen.LineJoin = LineJoin.Round;
